@@ -48,21 +48,19 @@ namespace TelleRen.Aspects
                 {
                     if (!consonantTurn)
                     {
-                        // Random.Next(n) excludes n, so with Length - 1 the last consonant is
-                        // never chosen.
-                        sb.Append(consonants[Random.Next(consonants.Length - 1)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
+                        sb.Append(consonants[Random.Next(consonants.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
                         consonantTurn = true;
                     }
                     else
                     {
-                        sb.Append(vowels[Random.Next(vowels.Length - 1)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
+                        sb.Append(vowels[Random.Next(vowels.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
                         consonantTurn = false;
                     }
                 }
                 else
                 {
-                    // The upper bound of Next is exclusive, so each digit is 0 to 8.
-                    sb.Append(Random.Next(0, 9));
+                    // The upper bound of Next is exclusive, so each digit is 0 to 9.
+                    sb.Append(Random.Next(0, 10));
                 }
             }
 

@@ -308,7 +308,7 @@ namespace TelleRen.Aspects
                 var msg = string.Format("Method starting: {0}({1})", _methodName, SummariseArguments(args));
 
                 Debugger.Log(0, "QA", msg + "\n");
-                new RedSupportEvent().SetText(msg).Classify(EventLevel.Normal, EventType.Informational).Fire();
+                new RedSupportEvent().SetText(msg).Classify(EventLevel.Information, EventType.DataProcess).Fire();
             }
 
             // The stopwatch starts last so the entry logging is not counted in the call duration.
@@ -353,7 +353,7 @@ namespace TelleRen.Aspects
 
                 new RedSupportEvent(args.Exception)
                     .SetText(msg)
-                    .Classify(EventLevel.High, EventType.SoftwareError)
+                    .Classify(EventLevel.Error, EventType.UnhandledException)
                     .Fire();
             }
 
@@ -422,7 +422,7 @@ namespace TelleRen.Aspects
 
                 new RedSupportEvent()
                     .SetText(message)
-                    .Classify(EventLevel.Low, EventType.Performance)
+                    .Classify(EventLevel.WarningExpected, EventType.Timeout)
                     .Fire();
 
                 this.BreakOnIssue(message);
@@ -438,7 +438,7 @@ namespace TelleRen.Aspects
 
                 new RedSupportEvent()
                     .SetText(message)
-                    .Classify(EventLevel.Normal, EventType.Informational)
+                    .Classify(EventLevel.Information, EventType.DataProcess)
                     .Fire();
             }
 
@@ -458,7 +458,7 @@ namespace TelleRen.Aspects
                 Debugger.Log(0, "QA", message + "\n");
                 new RedSupportEvent()
                     .SetText(message)
-                    .Classify(EventLevel.Low, EventType.Interface)
+                    .Classify(EventLevel.WarningExpected, EventType.DataTransfer)
                     .Fire();
 
                 this.BreakOnIssue(message);

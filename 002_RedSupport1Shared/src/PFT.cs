@@ -192,7 +192,7 @@ namespace RedSupport1.Shared
                 }
             }
 
-            new RedSupportEvent().Classify(StandardEnums.EventLevel.Trace, StandardEnums.EventType.PftEnd).SetText("PFT-ContextBegin: " + sb.ToString())
+            new RedSupportEvent().Classify(StandardEnums.EventLevel.Trace, StandardEnums.EventType.PftBegin).SetText("PFT-ContextBegin: " + sb.ToString())
                         .AddData(StandardEnums.DataType.PFT, this.GetPftData()).Fire();
         }
 

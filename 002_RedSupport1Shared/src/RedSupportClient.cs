@@ -286,7 +286,7 @@ namespace RedSupport1.Shared
             // unrecognized actions. After "Stop" it is never reached, because the process has
             // already exited.
             new RedSupportEvent().Classify(StandardEnums.EventLevel.Information, StandardEnums.EventType.DataProcess)
-                .AddData(StandardEnums.DataType.EventCode, EventCodes.RedSupport_BroadcastRequest)
+                .AddData(StandardEnums.DataType.EventCode, EventCodes.RedSupport_BroadcastProcessed)
                 .AddData(StandardEnums.DataType.Data, bcast.id.ToString()).Fire();
         }
 
@@ -585,6 +585,7 @@ namespace RedSupport1.Shared
                     lock (sync)
                     {
                         last = eventLastAdded;
+                        moreEventsQueued = eventQueue.Count > 0;
                     }
                     // The thread keeps running while events remain queued, or while the last add
                     // is at most 7.5 s old and no purge was requested. For example, with the last
@@ -651,7 +652,7 @@ namespace RedSupport1.Shared
         private RedSupportEvent broadcastRequest;
 
         private static List<string> traceFlags = new List<string>();
-        private static string url;
+        internal static string url;
 
         private static readonly object globalSync = new object();
         #endregion

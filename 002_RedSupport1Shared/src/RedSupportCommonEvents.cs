@@ -35,9 +35,8 @@ namespace RedSupport1.Shared
 			// Resource snapshot
 			ResourceSnapshot();
 
-			// Classified as ComponentStartup, the same type the startup notice uses.
 			new RedSupportEvent().OccurredInCaller()
-				.Classify(EventLevel.Information, EventType.ComponentStartup)
+				.Classify(EventLevel.Information, EventType.ComponentShutdown)
 				.SetText("Service shutdown (OnStop)")
 				.Fire();
 

@@ -15,6 +15,8 @@ namespace RedSupport1.Shared.LocalCache
             lock (CacheFileShared.globalSync)
             { 
                 Service svc = new Service();
+                if (!(RedSupportClient.url == null))
+                    svc.Url = RedSupportClient.url;
 
                 CacheFileReader cacheFileReader = new CacheFileReader();
 
@@ -110,6 +112,7 @@ namespace RedSupport1.Shared.LocalCache
                             .AddData(StandardEnums.DataType.EventCode, EventCodes.RedSupport_StartingRecoveredUpload)
                             .SetText("Starting recovered upload").Fire();
 
+                        int recovered = recoveredEvents.Count;
                         while (recoveredEvents.Count > 0)
                         {
                             int qty = recoveredEvents.Count;
@@ -170,7 +173,7 @@ namespace RedSupport1.Shared.LocalCache
                             }
                         }
 
-                        Trace.WriteLine(string.Format("Successfully recovered {0} cached events", recoveredEvents.Count));
+                        Trace.WriteLine(string.Format("Successfully recovered {0} cached events", recovered));
 
                         // Clearing both lists starts the next batch from nothing.
                         recoveredEvents.Clear();
