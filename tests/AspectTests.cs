@@ -81,43 +81,43 @@ namespace RedSupport.Tests
 
         [TelleRenQuality(QualityProfile.WebController)]
         [Description("Load the orders")]
-        public static void FailingController(string name)
+        private static void FailingController(string name)
         {
             throw new InvalidOperationException("store down");
         }
 
         [TelleRenQuality(QualityProfile.BusinessLogic)]
-        public static void FailingBusinessLogic()
+        private static void FailingBusinessLogic()
         {
             throw new InvalidOperationException("business");
         }
 
         [TelleRenQuality]
-        public static void FailingUtility()
+        private static void FailingUtility()
         {
             throw new InvalidOperationException("utility");
         }
 
         [TelleRenQuality(QualityProfile.WebController)]
-        public static void FailingSafely()
+        private static void FailingSafely()
         {
             throw new BackendException("already safe");
         }
 
         [TelleRenQuality]
-        public static void Slow(string tag)
+        private static void Slow(string tag)
         {
             Thread.Sleep(120);
         }
 
         [TelleRenQuality(QualityProfile.WebController)]
-        public static List<int> TooMany(string tag)
+        private static List<int> TooMany(string tag)
         {
             return Enumerable.Range(0, 101).ToList();
         }
 
         [TelleRenQuality(LogMode = MethodLogMode.StartAndFinish)]
-        public static int Logged(string tag, int count)
+        private static int Logged(string tag, int count)
         {
             return count;
         }

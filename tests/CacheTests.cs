@@ -62,6 +62,7 @@ namespace RedSupport.Tests
 
                 var recovered = WaitFor(e => e.eventText == "J5 good\nline " + tag);
                 Assert.Equal("a\r\nb", DataOf(recovered, DataType.Data));
+                WaitFor(e => e.eventText == "Successfully recovered 1 cached events");
                 WaitFor(e => DataOf(e, DataType.EventCode) == EventCodes.RedSupport_CacheProcessFailed.ToString() && e.eventText.Contains(mixedFile));
                 Assert.False(File.Exists(mixedFile));
                 Assert.True(File.Exists(lockedFile));

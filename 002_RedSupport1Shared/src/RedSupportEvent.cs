@@ -140,11 +140,6 @@ namespace RedSupport1.Shared
             get { return level; }
         }
 
-        public EventType Type
-        {
-            get { return type; }
-        }
-
         public string Text
         {
             get { return text; }
