@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using PostSharp.Aspects;
 using TelleRen.Aspects;
 using Xunit;
@@ -67,6 +68,10 @@ namespace RedSupport.Tests
             Assert.Contains("z", all);
             Assert.Contains("u", all);
             Assert.Contains("9", all);
+
+            Parallel.For(0, 8, thread => { for (int i = 0; i < 100000; i++) IdGenerator.Generate(); });
+            ids = Enumerable.Range(0, 100).Select(i => IdGenerator.Generate()).ToArray();
+            Assert.Equal(ids.Length, ids.Distinct().Count());
         }
 
         [Fact]

@@ -42,25 +42,29 @@ namespace TelleRen.Aspects
             // Letters come first and alternate consonant then vowel starting with a consonant; the
             // last numNumbers positions are digits. With the defaults 8 and 3 that gives five
             // letters then three digits.
-            for (var i = 0; i < length; i++)
+            // Random is not thread-safe, and the aspects generate ids on parallel requests.
+            lock (Random)
             {
-                if (i < (length - numNumbers))
+                for (var i = 0; i < length; i++)
                 {
-                    if (!consonantTurn)
+                    if (i < (length - numNumbers))
                     {
-                        sb.Append(consonants[Random.Next(consonants.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
-                        consonantTurn = true;
+                        if (!consonantTurn)
+                        {
+                            sb.Append(consonants[Random.Next(consonants.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
+                            consonantTurn = true;
+                        }
+                        else
+                        {
+                            sb.Append(vowels[Random.Next(vowels.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
+                            consonantTurn = false;
+                        }
                     }
                     else
                     {
-                        sb.Append(vowels[Random.Next(vowels.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
-                        consonantTurn = false;
+                        // The upper bound of Next is exclusive, so each digit is 0 to 9.
+                        sb.Append(Random.Next(0, 10));
                     }
-                }
-                else
-                {
-                    // The upper bound of Next is exclusive, so each digit is 0 to 9.
-                    sb.Append(Random.Next(0, 10));
                 }
             }
 
