@@ -29,6 +29,8 @@ namespace RedSupport.Tests
                 foreach (RedSupportEvent evt in events)
                     evt.Fire();
                 WaitUntil(() => events.All(e => e.SupportId != 0));
+                // With the service still unreachable, the cache keeps them
+                CacheUpload.UploadCache();
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using RedSupport1.Shared;
 using RedSupport1.Shared.StandardEnums;
@@ -48,6 +49,24 @@ namespace RedSupport.Tests
             string text = "J1 {not a format} " + Guid.NewGuid();
             new RedSupportEvent().SetText(text).Fire();
             WaitFor(e => e.eventText == text);
+        }
+
+        [Fact]
+        public void EventsFiredInQuickSuccessionShareOneTransmitThread()
+        {
+            string text = "J1 one thread " + Guid.NewGuid();
+            FieldInfo transmitThread = typeof(RedSupportClient).GetField("transmitThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            // The race is lost only now and then, so it is run on a few new clients
+            for (int round = 0; round < 5; round++)
+            {
+                RedSupportClient client = new RedSupportClient();
+                client.FireEvent(new RedSupportEvent().SetText(text));
+                object first = transmitThread.GetValue(client);
+                for (int i = 0; i < 9; i++)
+                    client.FireEvent(new RedSupportEvent().SetText(text));
+                Assert.Same(first, transmitThread.GetValue(client));
+            }
+            WaitUntil(() => Server.Entries.Count(e => e.eventText == text) == 50);
         }
 
         [Fact]

@@ -72,6 +72,20 @@ namespace RedSupport.Tests
             Assert.Equal(EventCodes.RedSupport_SupportUINotLoaded.ToString(), DataOf(warning, DataType.EventCode));
             Assert.Equal("WarningUnexpected", warning.eventLevel);
             WaitFor(e => e.eventText == text);
+
+            // Auto as the default UI names no UI to show: reported as not loaded
+            System.Reflection.FieldInfo defaultUiType = typeof(RedSupportClient).GetField("defaultUiType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            defaultUiType.SetValue(RedSupportClient.DefaultSharedInstance, UserInterfaceType.AutoSupportUI);
+            try
+            {
+                new RedSupportEvent().SetText(text + " auto").GiveUserInterface(UserInterfaceType.AutoSupportUI).Fire();
+            }
+            finally
+            {
+                defaultUiType.SetValue(RedSupportClient.DefaultSharedInstance, UserInterfaceType.ConsoleSupportUI);
+            }
+            WaitFor(e => e.eventText == "Default support UI of AutoSupportUI specified - but not loaded");
+            WaitFor(e => e.eventText == text + " auto");
         }
 
         [Fact]

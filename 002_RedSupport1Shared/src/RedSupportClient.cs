@@ -101,7 +101,8 @@ namespace RedSupport1.Shared
         /// <returns>True if set, false otherwise</returns>
         public bool IsTraceFlagSet(string flag)
         {
-            return traceFlags.Contains(flag);
+            lock (traceFlags)
+                return traceFlags.Contains(flag);
         }
         #endregion
         private bool purge = false;
@@ -272,9 +273,12 @@ namespace RedSupport1.Shared
                     // de-duplication. IsTraceFlagSet then matches whole entries exactly, case
                     // included.
                     string[] tfs = bcast.data.Split(',');
-                    foreach (string tf in tfs)
+                    lock (traceFlags)
                     {
-                        traceFlags.Add(tf);
+                        foreach (string tf in tfs)
+                        {
+                            traceFlags.Add(tf);
+                        }
                     }
                     break;
                 case "Stop":
@@ -356,8 +360,8 @@ namespace RedSupport1.Shared
             lock (sync)
             {
                 evt.Client = this;
-                // This is checked and started while sync is held, alongside the enqueue. The
-                // thread sets transmitThreadRunning itself once it runs.
+                // This is checked and started while sync is held, alongside the enqueue.
+                // StartTransmitThread sets transmitThreadRunning, so the next event finds it set.
                 if (!transmitThreadRunning)
                 {
                     StartTransmitThread();
@@ -392,6 +396,7 @@ namespace RedSupport1.Shared
             transmitThreadStarting = true;
             transmitThread = new System.Threading.Thread(TransmitThread);
             transmitThread.Priority = System.Threading.ThreadPriority.BelowNormal;
+            transmitThreadRunning = true;
             transmitThread.Start();
             transmitThreadStarting = false;
         }
@@ -430,9 +435,9 @@ namespace RedSupport1.Shared
                 {
                     try
                     {
-                        // broadcastRequest is set in Startup, which the block above guarantees has
-                        // run.
-                        broadcasts = webService.GetBroadcasts(this.broadcastRequest.ToWebServiceEvent());
+                        // The default client's broadcastRequest is set in Startup, which the block
+                        // above guarantees has run.
+                        broadcasts = webService.GetBroadcasts(DefaultSharedInstance.broadcastRequest.ToWebServiceEvent());
                         foreach (RedSupport1.Shared.RSWS.Broadcast bcast in broadcasts)
                             ProcessBroadcast(bcast);
                     }
@@ -586,19 +591,23 @@ namespace RedSupport1.Shared
                     {
                         last = eventLastAdded;
                         moreEventsQueued = eventQueue.Count > 0;
+                        // The thread keeps running while events remain queued, or while the last add
+                        // is at most 7.5 s old and no purge was requested. For example, with the last
+                        // add 8 s ago and an empty queue, the loop exits.
+                        continueThread = moreEventsQueued || (System.DateTime.Now.Subtract(last).TotalSeconds <= TRANSMIT_THREAD_IDLE_TIMEOUT_SECONDS && !purge);
+                        // Cleared under the same lock as the check, so an event queued after it
+                        // starts a new thread.
+                        transmitThreadRunning = continueThread;
                     }
-                    // The thread keeps running while events remain queued, or while the last add
-                    // is at most 7.5 s old and no purge was requested. For example, with the last
-                    // add 8 s ago and an empty queue, the loop exits.
-                    continueThread = moreEventsQueued || (System.DateTime.Now.Subtract(last).TotalSeconds <= TRANSMIT_THREAD_IDLE_TIMEOUT_SECONDS && !purge);
                 } while (continueThread);
             }
             finally
             {
-                // Turn off running flag
+                // Turn off running flag, unless a newer thread has already taken over
                 lock (sync)
                 {
-                    transmitThreadRunning = false;
+                    if (transmitThread == Thread.CurrentThread)
+                        transmitThreadRunning = false;
                 }
             }
         }

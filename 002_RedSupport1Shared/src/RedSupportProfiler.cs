@@ -57,14 +57,18 @@ namespace RedSupport1.Shared
             // Spans shorter than minLimit fire nothing; a minLimit of 0 or less reports every
             // span.
             if (watch.ElapsedMilliseconds < minLimit)
+            {
+                proc.Dispose();
                 return;
+            }
 
             this.finalCpu = proc.TotalProcessorTime;
+            proc.Dispose();
 
             double cpuUsed = finalCpu.Subtract(originalCpu).TotalMilliseconds;
             // For example, 50ms of CPU over 200ms elapsed gives 25%. Values above 100% are
-            // possible when several cores were busy.
-            double cpuPercentage = 100.0 * cpuUsed / watch.ElapsedMilliseconds;
+            // possible when several cores were busy. A span under 1ms gives 0%.
+            double cpuPercentage = watch.ElapsedMilliseconds > 0 ? 100.0 * cpuUsed / watch.ElapsedMilliseconds : 0;
             new RedSupportEvent().OccurredInUserCode().SetText("PROFILER[" + this.evtRef + "] - " + watch.ElapsedMilliseconds + "ms: Parameter [" + parameter + "] CPU=" + cpuUsed + "ms (" + String.Format("{0:0.000}", cpuPercentage) + "%) @ " + DateTime.Now.Ticks)
                 .Classify(StandardEnums.EventLevel.Trace, StandardEnums.EventType.DataProcess).Fire();
         }

@@ -105,7 +105,7 @@ namespace RedSupport1.Shared.LocalCache
                         .SetText("Processed cache file " + s + ", recoveredEvents.Count=" + recoveredEvents.Count + ", files left=" + filesLeft).Fire();
 
                     // The upload step runs once 50 events have built up, or after the last file.
-                    // Any files read so far are then deleted together.
+                    // Any files read so far are then deleted together, unless a chunk failed.
                     if (recoveredEvents.Count >= 50 || filesLeft == 0)
                     {
                         new RedSupportEvent().Classify(StandardEnums.EventLevel.Trace, StandardEnums.EventType.Import)
@@ -133,7 +133,12 @@ namespace RedSupport1.Shared.LocalCache
                             {
                                 int[] results = svc.AddMultipleEvents(eventsToSend);
                             }
-                            catch { } //Trapping exceptions; lost chunks are not resubmitted.
+                            catch
+                            {
+                                // The files stay for a later run, which sends all their events again.
+                                doneFiles.Clear();
+                                recovered -= qty;
+                            }
 
                             // The chunk is removed whether or not the call succeeded, so this loop
                             // always ends.
@@ -147,8 +152,6 @@ namespace RedSupport1.Shared.LocalCache
                         {
                             try
                             {
-                                // Deletion follows the upload attempt even when that attempt
-                                // failed.
                                 File.Delete(sFile);
                             }
                             catch (Exception ex)

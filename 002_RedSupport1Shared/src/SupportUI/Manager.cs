@@ -66,12 +66,11 @@ namespace RedSupport1.Shared.SupportUI
         public void EventFired(RedSupportEvent e) {
             UserInterfaceType uiType = e.UiType;
 
-            // If DefaultUiType is itself Auto, the lookup finds this Manager again and recurses
-            // without end.
             if (uiType == UserInterfaceType.AutoSupportUI)
                 uiType = RedSupportClient.DefaultSharedInstance.DefaultUiType;
 
-            if (!supportUis.ContainsKey(uiType)) {
+            // A DefaultUiType of Auto would find this Manager again, so it counts as not loaded.
+            if (uiType == UserInterfaceType.AutoSupportUI || !supportUis.ContainsKey(uiType)) {
                 new RedSupportEvent().OccurredInUserCode().
                     Classify(EventLevel.WarningUnexpected, EventType.Configuration).
                     SetText("Default support UI of " + uiType +
@@ -90,7 +89,7 @@ namespace RedSupport1.Shared.SupportUI
                 uiType = RedSupportClient.DefaultSharedInstance.DefaultUiType;
 
             // A missing UI is ignored here, since EventFired already reports it.
-            if (!supportUis.ContainsKey(uiType)) {
+            if (uiType == UserInterfaceType.AutoSupportUI || !supportUis.ContainsKey(uiType)) {
                 }
             else
                 supportUis[uiType].EventAssignedSupportId(e);
