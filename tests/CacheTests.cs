@@ -38,6 +38,9 @@ namespace RedSupport.Tests
             }
             Assert.All(events, e => Assert.True(e.SupportId < 0));
             Assert.Contains(new CacheFileReader().GetAllCacheFiles(), f => File.ReadAllText(f).Contains(text));
+            // Once an event fired now arrives, whatever failed before it is in the cache too
+            new RedSupportEvent().SetText(text + " marker").Fire();
+            WaitFor(e => e.eventText == text + " marker");
 
             CacheUpload.UploadCache();
 
