@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using RedSupport1.Shared;
 using RedSupport1.Shared.StandardEnums;
@@ -55,7 +54,7 @@ namespace RedSupport.Tests
         public void EventsFiredInQuickSuccessionShareOneTransmitThread()
         {
             string text = "J1 one thread " + Guid.NewGuid();
-            FieldInfo transmitThread = typeof(RedSupportClient).GetField("transmitThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            System.Reflection.FieldInfo transmitThread = ClientField("transmitThread");
             // The race is lost only now and then, so it is run on a few new clients
             for (int round = 0; round < 5; round++)
             {

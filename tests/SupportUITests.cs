@@ -74,7 +74,7 @@ namespace RedSupport.Tests
             WaitFor(e => e.eventText == text);
 
             // Auto as the default UI names no UI to show: reported as not loaded
-            System.Reflection.FieldInfo defaultUiType = typeof(RedSupportClient).GetField("defaultUiType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            System.Reflection.FieldInfo defaultUiType = ClientField("defaultUiType");
             defaultUiType.SetValue(RedSupportClient.DefaultSharedInstance, UserInterfaceType.AutoSupportUI);
             try
             {

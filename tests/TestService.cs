@@ -82,8 +82,15 @@ namespace RedSupport.Tests
         /// </summary>
         public static void ClearPurge()
         {
-            typeof(RedSupportClient).GetField("purge", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(RedSupportClient.DefaultSharedInstance, false);
+            ClientField("purge").SetValue(RedSupportClient.DefaultSharedInstance, false);
+        }
+
+        /// <summary>
+        /// A private field of RedSupportClient, for the tests that set or look at its state
+        /// </summary>
+        public static System.Reflection.FieldInfo ClientField(string name)
+        {
+            return typeof(RedSupportClient).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         }
 
         public static string DataOf(EventEntry entry, DataType type)
