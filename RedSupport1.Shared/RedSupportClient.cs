@@ -403,7 +403,7 @@ namespace RedSupport1.Shared
 
         protected void TransmitThread()
         {
-            bool stayRunning = true;
+            bool firstPass = true;
             bool continueThread;
 
             try
@@ -462,11 +462,10 @@ namespace RedSupport1.Shared
                         .AddData(StandardEnums.DataType.EventCode, EventCodes.RedSupport_CacheProcessFailed)
                         .Fire();
                 }
-                // On the first pass stayRunning is true, so queued events are sent without
-                // waiting.
+                // On the first pass queued events are sent without waiting.
                 do
                 {
-                    if (!stayRunning)
+                    if (!firstPass)
                     {
                         lock (sync)
                         {
@@ -481,7 +480,7 @@ namespace RedSupport1.Shared
                     else
                     {
                         // Don't wait at all the first time if we're starting up
-                        stayRunning = false;
+                        firstPass = false;
                     }
 
                     lock (sync)
@@ -497,11 +496,11 @@ namespace RedSupport1.Shared
                     if (events.Count > 0)
                     {
                         RedSupport1.Shared.RSWS.EventEntry[] wsEntries = new RedSupport1.Shared.RSWS.EventEntry[events.Count];
-                        int zx = 0;
+                        int index = 0;
                         bool flagAsFailure = true;
                         foreach (RedSupportEvent evt in events)
                         {
-                            wsEntries[zx++] = evt.ToWebServiceEvent();
+                            wsEntries[index++] = evt.ToWebServiceEvent();
                             // If this batch already holds an UploadFailed report, a further
                             // failure is not reported. Otherwise each failed upload would queue a
                             // new failure event, and that event's own failed upload would queue
@@ -542,12 +541,12 @@ namespace RedSupport1.Shared
                             // On failure each event gets a negative random id, in the range
                             // -(int.MaxValue-1)..0, so that support ids still resolve for the UI.
                             // Zero is possible.
-                            supportIds = new int[zx];
-                            zx = 0;
-                            while (zx < supportIds.Length)
+                            supportIds = new int[index];
+                            index = 0;
+                            while (index < supportIds.Length)
                             {
-                                supportIds[zx] = -random.Next();
-                                zx++;
+                                supportIds[index] = -random.Next();
+                                index++;
                             }
                         }
 
@@ -557,11 +556,11 @@ namespace RedSupport1.Shared
                         {
                             try
                             {
-                                zx = 0;
-                                while (zx < events.Count)
+                                index = 0;
+                                while (index < events.Count)
                                 {
-                                    this.writer.Write(events[zx], !eventsUploaded);
-                                    zx++;
+                                    this.writer.Write(events[index], !eventsUploaded);
+                                    index++;
                                 }
                             }
                             catch (Exception ex)
@@ -574,13 +573,13 @@ namespace RedSupport1.Shared
                                     .Fire();
                             }
                         }
-                        zx = 0;
+                        index = 0;
                         foreach (RedSupportEvent evt in events)
                         {
                             // Ids are matched to events by position, in the same order as
                             // wsEntries. The returned array must have at least events.Count
                             // entries, or indexing throws.
-                            evt.SetSupportId(supportIds[zx++]);
+                            evt.SetSupportId(supportIds[index++]);
                         }
                         events.Clear();
 

@@ -37,7 +37,7 @@ namespace TelleRen.Aspects
             var vowels = new[] { 'A', 'E', 'I', 'O', 'U' };
 
             var sb = new StringBuilder();
-            var consonantTurn = false;
+            var vowelTurn = false;
 
             // Letters come first and alternate consonant then vowel starting with a consonant; the
             // last numNumbers positions are digits. With the defaults 8 and 3 that gives five
@@ -49,15 +49,15 @@ namespace TelleRen.Aspects
                 {
                     if (i < (length - numNumbers))
                     {
-                        if (!consonantTurn)
+                        if (!vowelTurn)
                         {
                             sb.Append(consonants[Random.Next(consonants.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
-                            consonantTurn = true;
+                            vowelTurn = true;
                         }
                         else
                         {
                             sb.Append(vowels[Random.Next(vowels.Length)].ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower());
-                            consonantTurn = false;
+                            vowelTurn = false;
                         }
                     }
                     else

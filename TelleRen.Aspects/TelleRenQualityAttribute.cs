@@ -546,12 +546,12 @@ namespace TelleRen.Aspects
             return Limit(obj.ToString(), 20);
         }
 
-        private static string Limit(string s, int i)
+        private static string Limit(string s, int maxLength)
         {
-            if (s.Length > i)
+            if (s.Length > maxLength)
             {
-                // Requires i of at least 3, or Substring gets a negative length.
-                return s.Substring(0, i - 3) + "...";
+                // Requires maxLength of at least 3, or Substring gets a negative length.
+                return s.Substring(0, maxLength - 3) + "...";
             }
 
             return s;
