@@ -129,7 +129,6 @@ namespace RedSupport1.Shared
 
         public void Begin(PftMode mode, Guid manual, params object[] data)
         {
-            Guid id;
             // SpecifyManual takes precedence over every other flag. The manual id is pushed above
             // a separator, so the context shows no parent.
             if ((mode & PftMode.SpecifyManual) == PftMode.SpecifyManual)
@@ -139,8 +138,7 @@ namespace RedSupport1.Shared
             }
             else if ((mode & PftMode.ContextSenseOrCreate) == PftMode.Create)
             {
-                id = Guid.NewGuid();
-                this.pftStack.Insert(0, id);
+                this.pftStack.Insert(0, Guid.NewGuid());
             }
             else if ((mode & PftMode.ContextSense) != PftMode.ContextSense)
             {
@@ -153,8 +151,7 @@ namespace RedSupport1.Shared
                 {
                     if ((mode & PftMode.Create) == PftMode.Create)
                     {
-                        id = Guid.NewGuid();
-                        this.pftStack.Insert(0, id);
+                        this.pftStack.Insert(0, Guid.NewGuid());
                     }
                     else
                     {

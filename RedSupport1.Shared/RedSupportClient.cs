@@ -117,7 +117,7 @@ namespace RedSupport1.Shared
 
                 // The static url set by UseServiceUrl applies to every client constructed
                 // afterwards.
-                if (!(url == null))
+                if (url != null)
                 {
                     webService.Url = url;
                 }
@@ -525,11 +525,7 @@ namespace RedSupport1.Shared
                         }
                         catch (Exception ex)
                         {
-                            if (!flagAsFailure)
-                            {
-
-                            }
-                            else
+                            if (flagAsFailure)
                             {
                                 new RedSupportEvent(ex).Classify(StandardEnums.EventLevel.WarningUnexpected,
                                         StandardEnums.EventType.RemoteCall)

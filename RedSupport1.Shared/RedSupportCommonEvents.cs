@@ -83,8 +83,7 @@ namespace RedSupport1.Shared
 					// CPU share since the previous snapshot: processor time used divided by wall
 					// time elapsed. 500ms of CPU over 2000ms gives 25%; a busy multi-core process
 					// can exceed 100%.
-					double CorePercent = 100*(proc.TotalProcessorTime.Subtract(lastProcessorTime).TotalMilliseconds)/(DateTime.Now.Subtract(lastSnapshot).TotalMilliseconds);
-					cpu = CorePercent;
+					cpu = 100*(proc.TotalProcessorTime.Subtract(lastProcessorTime).TotalMilliseconds)/(DateTime.Now.Subtract(lastSnapshot).TotalMilliseconds);
 					new RedSupportEvent()
 						.OccurredInCaller()
 						.Classify(EventLevel.Information, EventType.Configuration)

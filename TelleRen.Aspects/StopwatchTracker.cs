@@ -19,8 +19,7 @@ namespace TelleRen.Aspects
             // stopwatches for one id.
             lock (Stopwatches)
             {
-                var found = Stopwatches.TryGetValue(id, out Stopwatch res);
-                if (!found)
+                if (!Stopwatches.TryGetValue(id, out Stopwatch res))
                 {
                     // A new stopwatch is returned unstarted.
                     res = new Stopwatch();

@@ -400,12 +400,11 @@ namespace TelleRen.Aspects
 
             tag.FinishActioned = true;
 
-            var sw = tag.Timer;
-            var duration = sw.ElapsedMilliseconds;
+            var duration = tag.Timer.ElapsedMilliseconds;
 
             // Duration is whole milliseconds, so 200.9ms is read as 200 and does not exceed a
             // 200ms limit.
-            var overTime = _timeLimitMs.HasValue && duration > _timeLimitMs.GetValueOrDefault() && _timeLimitMs.HasValue;
+            var overTime = _timeLimitMs.HasValue && duration > _timeLimitMs.GetValueOrDefault();
             var logFinishTime = this._logMode == MethodLogMode.Finish || this._logMode == MethodLogMode.StartAndFinish || this._logMode == MethodLogMode.FinishWithTiming || this._logMode == MethodLogMode.StartAndFinishWithTiming;
 
             if (overTime)

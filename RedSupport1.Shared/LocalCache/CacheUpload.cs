@@ -15,7 +15,7 @@ namespace RedSupport1.Shared.LocalCache
             lock (CacheFileShared.globalSync)
             { 
                 Service svc = new Service();
-                if (!(RedSupportClient.url == null))
+                if (RedSupportClient.url != null)
                     svc.Url = RedSupportClient.url;
 
                 CacheFileReader cacheFileReader = new CacheFileReader();
@@ -104,9 +104,9 @@ namespace RedSupport1.Shared.LocalCache
                         .AddData(StandardEnums.DataType.EventCode, EventCodes.RedSupport_ProcessedCacheFile)
                         .SetText("Processed cache file " + s + ", recoveredEvents.Count=" + recoveredEvents.Count + ", files left=" + filesLeft).Fire();
 
-                    // The upload step runs once 50 events have built up, or after the last file.
-                    // Any files read so far are then deleted together, unless a chunk failed.
-                    if (recoveredEvents.Count >= 50 || filesLeft == 0)
+                    // The upload step runs once a full chunk of events has built up, or after the
+                    // last file. Any files read so far are then deleted together, unless a chunk failed.
+                    if (recoveredEvents.Count >= RedSupportClient.TRANSMIT_THREAD_MAX_GROUPING || filesLeft == 0)
                     {
                         new RedSupportEvent().Classify(StandardEnums.EventLevel.Trace, StandardEnums.EventType.Import)
                             .AddData(StandardEnums.DataType.EventCode, EventCodes.RedSupport_StartingRecoveredUpload)
@@ -131,7 +131,7 @@ namespace RedSupport1.Shared.LocalCache
 
                             try
                             {
-                                int[] results = svc.AddMultipleEvents(eventsToSend);
+                                svc.AddMultipleEvents(eventsToSend);
                             }
                             catch
                             {
