@@ -18,13 +18,13 @@ namespace RedSupport.Tests
         [Fact]
         public void WebControllerWrapsTheExceptionAndReportsItsProblemReference()
         {
-            var ex = Assert.Throws<BackendException>(() => Weaver.Invoke(new Action<string>(FailingController), "J14"));
+            var ex = Assert.Throws<BackendException>(() => Weaver.Invoke(new Action<string>(FailingController), "shop 1"));
 
             Match reference = Regex.Match(ex.Message, "^Failed: Load the orders - problem reference ([a-z]{5}[0-9]{3})$");
             Assert.True(reference.Success, ex.Message);
             Assert.IsType<InvalidOperationException>(ex.InnerException);
             var entry = WaitFor(e => e.eventType == "UnhandledException" && e.eventText.StartsWith("[QA:EXCP] " + reference.Groups[1].Value));
-            Assert.Equal("[QA:EXCP] " + reference.Groups[1].Value + " - Unhandled exception in AspectTests.FailingController(\"J14\"): store down", entry.eventText);
+            Assert.Equal("[QA:EXCP] " + reference.Groups[1].Value + " - Unhandled exception in AspectTests.FailingController(\"shop 1\"): store down", entry.eventText);
             Assert.Equal("Error", entry.eventLevel);
         }
 
@@ -51,7 +51,7 @@ namespace RedSupport.Tests
         [Fact]
         public void StartAndFinishAreLoggedWithArgumentsAndResult()
         {
-            string tag = "J14 " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string tag = "logged " + Guid.NewGuid().ToString("N").Substring(0, 8);
             Assert.Equal(3, Weaver.Invoke(new Func<string, int, int>(Logged), tag, 3));
 
             WaitFor(e => e.eventText == "Method starting: AspectTests.Logged(\"" + tag + "\",3)" && e.eventLevel == "Information");

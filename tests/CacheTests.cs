@@ -20,7 +20,7 @@ namespace RedSupport.Tests
         [Fact]
         public void EventsThatCouldNotBeSentAreCachedAndSentLater()
         {
-            string text = "J5 cached " + Guid.NewGuid();
+            string text = "cached " + Guid.NewGuid();
             RedSupportEvent[] events = Enumerable.Range(0, 3)
                 .Select(i => new RedSupportEvent().Classify(EventLevel.Audit, EventType.Save).SetText(text)).ToArray();
             RedSupportClient.UseServiceUrl("http://127.0.0.1:" + FreePort() + "/");
@@ -52,8 +52,8 @@ namespace RedSupport.Tests
         public void ReadOnlyFilesStayAndBadLinesAreReportedWhileTheRestGoes()
         {
             string tag = Guid.NewGuid().ToString();
-            string good = new RedSupportEvent().SetText("J5 good\nline " + tag).AddData(DataType.Data, "a\r\nb").ToString();
-            string locked = new RedSupportEvent().SetText("J5 locked " + tag).ToString();
+            string good = new RedSupportEvent().SetText("good\nline " + tag).AddData(DataType.Data, "a\r\nb").ToString();
+            string locked = new RedSupportEvent().SetText("locked " + tag).ToString();
             Assert.Equal(good, RedSupportEvent.FromString(good).ToString());
             Directory.CreateDirectory(CacheFolder);
             string lockedFile = Path.Combine(CacheFolder, "locked-" + tag + ".cache");
@@ -65,13 +65,13 @@ namespace RedSupport.Tests
             {
                 CacheUpload.UploadCache();
 
-                var recovered = WaitFor(e => e.eventText == "J5 good\nline " + tag);
+                var recovered = WaitFor(e => e.eventText == "good\nline " + tag);
                 Assert.Equal("a\r\nb", DataOf(recovered, DataType.Data));
                 WaitFor(e => e.eventText == "Successfully recovered 1 cached events");
                 WaitFor(e => DataOf(e, DataType.EventCode) == EventCodes.RedSupport_CacheProcessFailed.ToString() && e.eventText.Contains(mixedFile));
                 Assert.False(File.Exists(mixedFile));
                 Assert.True(File.Exists(lockedFile));
-                Assert.DoesNotContain(Server.Entries, e => e.eventText == "J5 locked " + tag);
+                Assert.DoesNotContain(Server.Entries, e => e.eventText == "locked " + tag);
             }
             finally
             {

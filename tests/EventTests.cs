@@ -10,13 +10,13 @@ namespace RedSupport.Tests
 {
     [Collection("RedSupport")]
     [RedSupportMarker(ProjectName = "Tests", ComponentName = "Events", ComponentClass = ComponentClass.ClassLibrary,
-        StoryRef = "J1", Authors = "dev:Test Author", ComponentVersion = "1.2.3")]
+        StoryRef = "STORY-1", Authors = "dev:Test Author", ComponentVersion = "1.2.3")]
     public class EventTests
     {
         [Fact]
         public void FiredEventArrivesWithItsFieldsAndGetsTheServersId()
         {
-            string text = "J1 " + Guid.NewGuid();
+            string text = "event " + Guid.NewGuid();
             int notified = 0;
             RedSupportEvent evt = new RedSupportEvent().Classify(EventLevel.BusinessAlert, EventType.Export)
                 .SetText("{0} rows", text).AddData(DataType.Version, 7);
@@ -33,7 +33,7 @@ namespace RedSupport.Tests
             Assert.Equal("Tests", entry.projectName);
             Assert.Equal("Events", entry.componentName);
             Assert.Equal("ClassLibrary", entry.componentClass);
-            Assert.Equal("J1", entry.eventStoryRef);
+            Assert.Equal("STORY-1", entry.eventStoryRef);
             Assert.Equal("1.2.3", entry.sourceComponentVersion);
             Assert.Equal(typeof(EventTests).FullName, entry.sourceCodeRef._class);
             Assert.Equal(nameof(FiredEventArrivesWithItsFieldsAndGetsTheServersId), entry.sourceCodeRef.method);
@@ -45,7 +45,7 @@ namespace RedSupport.Tests
         [Fact]
         public void TextWithBracesAndNoArgumentsArrivesAsWritten()
         {
-            string text = "J1 {not a format} " + Guid.NewGuid();
+            string text = "{not a format} " + Guid.NewGuid();
             new RedSupportEvent().SetText(text).Fire();
             WaitFor(e => e.eventText == text);
         }
@@ -53,7 +53,7 @@ namespace RedSupport.Tests
         [Fact]
         public void EventsFiredInQuickSuccessionShareOneTransmitThread()
         {
-            string text = "J1 one thread " + Guid.NewGuid();
+            string text = "one thread " + Guid.NewGuid();
             System.Reflection.FieldInfo transmitThread = ClientField("transmitThread");
             // The race is lost only now and then, so it is run on a few new clients
             for (int round = 0; round < 5; round++)
@@ -71,7 +71,7 @@ namespace RedSupport.Tests
         [Fact]
         public void ManyEventsGoInBatchesOfAtMostFifty()
         {
-            string text = "J1 batch " + Guid.NewGuid();
+            string text = "batch " + Guid.NewGuid();
             for (int i = 0; i < 120; i++)
                 new RedSupportEvent().SetText(text).Fire();
 

@@ -25,7 +25,7 @@ namespace RedSupport.Tests
         [Fact]
         public void TraceLinesAreForwardedAsTraceEvents()
         {
-            string text = "J8 " + Guid.NewGuid();
+            string text = "trace " + Guid.NewGuid();
             Trace.WriteLine(text);
             var entry = WaitFor(e => e.eventText == text);
             Assert.Equal("Trace", entry.eventLevel);
@@ -35,7 +35,7 @@ namespace RedSupport.Tests
         [Fact]
         public void PurgeSendsEverythingQueued()
         {
-            string text = "J9 " + Guid.NewGuid();
+            string text = "purge " + Guid.NewGuid();
             RedSupportClient client = new RedSupportClient();
             client.Purge();
             for (int i = 0; i < 120; i++)
@@ -47,7 +47,7 @@ namespace RedSupport.Tests
         [Fact]
         public void OperationContextsFollowTheirRulesAndFireBeginAndEnd()
         {
-            string text = "J10 " + Guid.NewGuid();
+            string text = "context " + Guid.NewGuid();
             Guid manual = Guid.NewGuid();
             Guid outer;
             Assert.Null(PFT.GetPftData());
@@ -76,15 +76,15 @@ namespace RedSupport.Tests
         public void ProfilerReportsOnlySpansOverTheirLimit()
         {
             string tag = Guid.NewGuid().ToString();
-            using (new RedSupportProfiler("J11 fast " + tag, "p", 10000))
+            using (new RedSupportProfiler("fast " + tag, "p", 10000))
             {
             }
-            using (new RedSupportProfiler("J11 slow " + tag, "p", 50))
+            using (new RedSupportProfiler("slow " + tag, "p", 50))
                 Thread.Sleep(120);
 
-            var entry = WaitFor(e => e.eventText != null && e.eventText.StartsWith("PROFILER[J11 slow " + tag + "]"));
+            var entry = WaitFor(e => e.eventText != null && e.eventText.StartsWith("PROFILER[slow " + tag + "]"));
             Assert.Equal(nameof(ProfilerReportsOnlySpansOverTheirLimit), entry.sourceCodeRef.method);
-            Assert.DoesNotContain(Server.Entries, e => e.eventText != null && e.eventText.StartsWith("PROFILER[J11 fast " + tag));
+            Assert.DoesNotContain(Server.Entries, e => e.eventText != null && e.eventText.StartsWith("PROFILER[fast " + tag));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace RedSupport.Tests
         [Fact]
         public void ConsoleUIPrintsTheEventThenItsSupportId()
         {
-            string text = "J6 console " + Guid.NewGuid();
+            string text = "console " + Guid.NewGuid();
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(output));
@@ -38,7 +38,7 @@ namespace RedSupport.Tests
         [Fact]
         public void WinFormsPopupShowsTheEventThenItsSupportId()
         {
-            string text = "J6 popup " + Guid.NewGuid();
+            string text = "popup " + Guid.NewGuid();
             RedSupportEvent evt = new RedSupportEvent().SetText(text).GiveUserInterface(UserInterfaceType.WinFormsSupportUI);
             evt.Fire();
 
@@ -60,12 +60,12 @@ namespace RedSupport.Tests
         {
             RecordingUI ui = new RecordingUI();
             Manager.Register(UserInterfaceType.WpfSupportUI, ui);
-            RedSupportEvent shown = new RedSupportEvent().SetText("J6 registered").GiveUserInterface(UserInterfaceType.WpfSupportUI);
+            RedSupportEvent shown = new RedSupportEvent().SetText("registered").GiveUserInterface(UserInterfaceType.WpfSupportUI);
             shown.Fire();
             WaitUntil(() => ui.Assigned == shown);
             Assert.Same(shown, ui.Fired);
 
-            string text = "J6 missing " + Guid.NewGuid();
+            string text = "missing " + Guid.NewGuid();
             new RedSupportEvent().SetText(text).GiveUserInterface(UserInterfaceType.WebSupportUI).Fire();
             var warning = WaitFor(e => e.eventText == "Default support UI of WebSupportUI specified - but not loaded"
                 && e.sourceCodeRef.method == nameof(RegisteredUIGetsBothCallsAndAMissingUIIsReported));
@@ -91,7 +91,7 @@ namespace RedSupport.Tests
         [Fact]
         public void ExceptionInAWinFormsHandlerIsReportedAsUnhandled()
         {
-            string text = "J7 " + Guid.NewGuid();
+            string text = "unhandled " + Guid.NewGuid();
             Form form = new Form();
             form.Load += (s, e) =>
             {
