@@ -413,11 +413,6 @@ namespace RedSupport1.Shared
                 List<RedSupportEvent> events = new List<RedSupportEvent>();
                 Random random = new Random();
 
-                lock (sync)
-                {
-                    transmitThreadRunning = true;
-                }
-
                 // Startup is called while globalSync is held. Monitor is re-entrant, so Startup's
                 // own lock on globalSync succeeds on this thread.
                 lock (globalSync)
